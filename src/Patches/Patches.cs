@@ -10,8 +10,8 @@ using CustomEndlessOddsCompat;
 namespace CustomEndlessOddsCompat.Patches
 {
     /// <summary>
-    /// 1. Patch EndlessSettings's registration method to inject Odds and Ends starting items/reagents
-    ///    and register them inside Custom Endless's active settings dictionary.
+    /// Patch EndlessSettings's registration method to inject Odds and Ends starting items/reagents
+    /// and register them inside Custom Endless's active settings dictionary.
     /// </summary>
     [HarmonyPatch(typeof(EndlessSettings), "RegisterAllSettings")]
     public static class EndlessSettingsMenuPatch
@@ -50,8 +50,8 @@ namespace CustomEndlessOddsCompat.Patches
     }
 
     /// <summary>
-    /// 2. Hook EndlessConfiguration's GiveStartingItems helper to hand out configured items
-    ///    at the start of Custom Endless runs, and add a student note when the Amalgamator or Pestle is given.
+    /// Hook EndlessConfiguration's GiveStartingItems helper to hand out configured items
+    /// at the start of Custom Endless runs, and add a student note when the Amalgamator or Pestle is given.
     /// </summary>
     [HarmonyPatch(typeof(EndlessConfiguration), "GiveStartingItems")]
     public static class EndlessStartingItemsPatch
@@ -181,7 +181,7 @@ namespace CustomEndlessOddsCompat.Patches
     }
 
     /// <summary>
-    /// 3. Injection of EnemyWaves into Custom Endless
+    /// Injection of EnemyWaves into Custom Endless
     /// </summary>
     [HarmonyPatch(typeof(CL_Initializer), "Awake")]
     public static class GamemodeIntegrationPatch
@@ -237,7 +237,7 @@ namespace CustomEndlessOddsCompat.Patches
     }
 
     /// <summary>
-    /// 4. Robust safe-guard null-pointer check for EndlessSettings.get_startingPerkTitles
+    /// Null-safe replacement for EndlessSettings.get_startingPerkTitles
     /// </summary>
     [HarmonyPatch(typeof(EndlessSettings), "get_startingPerkTitles")]
     public static class PerkRegistrationSafeguardPatch
