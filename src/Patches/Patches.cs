@@ -267,13 +267,13 @@ namespace CustomEndlessOddsCompat.Patches
             // Perks are sorted by title, and for a duplicate id the one with the earliest title
             // wins. A null title falls back to the id.
             var map = new Dictionary<string, string>(StringComparer.Ordinal);
-            foreach (var assetData in perkAssets
+            foreach (var perk in perkAssets
                 .Where(p => p != null && !string.IsNullOrEmpty(p.id))
                 .OrderBy(p => p.title))
             {
-                if (!map.ContainsKey(assetData.id))
+                if (!map.ContainsKey(perk.id))
                 {
-                    map.Add(assetData.id, assetData.title ?? assetData.id);
+                    map.Add(perk.id, perk.title ?? perk.id);
                 }
             }
 
