@@ -5,7 +5,6 @@ using HarmonyLib;
 using UnityEngine;
 using Severon.OddsAndEnds;
 using OddsAndEndsTrue;
-using CustomEndlessOddsCompat;
 
 namespace CustomEndlessOddsCompat.Patches
 {
